@@ -1,0 +1,8 @@
+namespace SQLiteLib
+{
+    public interface IFileHelper
+    {
+        string GetLocalFilePath(string filename);
+        string GetLocalFilePath();
+    }
+}
