@@ -51,7 +51,7 @@ namespace SQLiteLib
         /// <param name="absorber">Absorber.</param>
         public void UpdateMelsazoDemo(Absorber absorber)
         {
-            db.UpdateAbsorberAsync(absorber);
+            db.UpdateAbsorberAsync(absorber).Wait();
         }
 
         public SQLiteLib.Enum.AbsorberTypes GetUserAbsorbertype()
@@ -71,7 +71,7 @@ namespace SQLiteLib
                     ID = 1,
                     AbsorberType = AbsorberTypes.Standard,
                 };
-                db.InsertUserAsync(user);
+                db.InsertUserAsync(user).Wait();
             }
             if (db.TableAbsorberCount().Result == 0)
             {
@@ -102,9 +102,9 @@ namespace SQLiteLib
                     RearExtend = 95,
                     RearCompress = 95,
                 };
-                db.InsertAbsorberAsync(comfortable);
-                db.InsertAbsorberAsync(normal);
-                db.InsertAbsorberAsync(sport);
+                db.InsertAbsorberAsync(comfortable).Wait();
+                db.InsertAbsorberAsync(normal).Wait();
+                db.InsertAbsorberAsync(sport).Wait();
             }
             else
             {

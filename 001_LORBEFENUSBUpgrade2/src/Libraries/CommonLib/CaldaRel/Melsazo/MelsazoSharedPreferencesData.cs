@@ -1,5 +1,3 @@
-using tw.com.lorbefen.melsazo.enums;
-
 namespace CommonLib.CaldaRel.Melsazo
 {
     /// <summary>
@@ -21,7 +19,7 @@ namespace CommonLib.CaldaRel.Melsazo
             this.SingleAbsorberSidePos = MelsazoSingleAbsorberSidePos.FrontSide;
             this.FrontAbsorberIndividualMode = MelsazoAbsorberIndividualMode.CompressSide;
             this.RearAbsorberIndividualMode = MelsazoAbsorberIndividualMode.CompressSide;
-            this.RegisterVehicle = tw.com.lorbefen.melsazo.enums.MelsazoVehicleType.None;
+            this.RegisterVehicle = tw.com.icm.melsazo.enums.MelsazoVehicleType.None;
             this.RegisterBleDeviceName = string.Empty;
             this.RegisterDateStr = string.Empty;
         }
@@ -49,7 +47,7 @@ namespace CommonLib.CaldaRel.Melsazo
         /// <summary>
         /// 已註冊過的 MELSAZO 設備的車輛型態類別
         /// </summary>
-        public tw.com.lorbefen.melsazo.enums.MelsazoVehicleType RegisterVehicle { get; set; }
+        public tw.com.icm.melsazo.enums.MelsazoVehicleType RegisterVehicle { get; set; }
 
         /// <summary>
         /// 已註冊過的藍牙設備名稱
