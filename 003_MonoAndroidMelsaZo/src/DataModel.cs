@@ -18,14 +18,15 @@ using CommonLib.CaldaRel.Melsazo;
 using CaldaRel;
 using CaldaRel.Data;
 using CaldaRel.Data.Unpacker;
-using CaldaRel.Database.IcmDBHelper;
+using DmIcmDBHelper = CaldaRel.Database.LorbefenDBHelper.DmLorbefenDBHelper;
+using VinIcmDBHelper = CaldaRel.Database.LorbefenDBHelper.VinLorbefenDBHelper;
 
 using File = Java.IO.File;
 
 
 namespace MonoAndroid_MelsaZo.SRC
 {
-    public class DataModel
+    public partial class DataModel
     {
         public static readonly object DataModelOpLocker = new object();
 

@@ -10,10 +10,9 @@ using Android.Views;
 using Android.Graphics.Drawables;
 using tw.com.icm.melsazo.enums;
 using tw.com.icm.melsazo.models;
-using Android.Media;
 using CommonLib.CaldaRel.Data;
 using MonoAndroid_MelsaZo.SRC.Enum;
-using MonoAndroid_MelsaZo.StateMachine;
+using static MonoAndroid_MelsaZo.SRC.StateMachine;
 
 namespace MonoAndroid_MelsaZo
 {

@@ -9,11 +9,9 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Graphics;
-using Java.Util.Concurrent;
 using System.IO;
 using System.Timers;
 using SyviTec.Utils.AndroidOS;
-using Android.Media;
 using CommonLib.CaldaRel.Data;
 using System.Threading;
 using System.Runtime.CompilerServices;
@@ -23,7 +21,7 @@ using System.Collections.Concurrent;
 
 namespace MonoAndroid_MelsaZo.SRC
 {
-    public class UIModel : MonitorModel
+    public partial class UIModel : MonitorModel
     {
         private readonly Activity mActivity;
         private readonly Context mContext;

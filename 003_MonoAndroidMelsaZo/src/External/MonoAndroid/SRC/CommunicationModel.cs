@@ -15,7 +15,7 @@ using CaldaRel.Utilities;
 using SyviTec.Communication.BLE;
 using SyviTec.Communication.BLE.AndroidBLE;
 
-using static SyviTec.Communication.BLE.AndroidBLE.IcmUuid;
+using static SyviTec.Communication.BLE.AndroidBLE.LorbefenUuid;
 
 
 using CaldaRel.Data;

@@ -9,12 +9,11 @@ using Android.Views;
 using Android.Widget;
 using CommonLib.CaldaRel.Data;
 using System;
-using StateMachine;
+using static MonoAndroid_MelsaZo.SRC.StateMachine;
 using Mono_ios_Melsazo.SRC;
 using Mono_ios_Melsazo.SRC.Models;
-using LorbefenCommLib.Models;
-using tw.com.lorbefen.melsazo.models;
-using tw.com.lorbefen.melsazo.enums;
+using tw.com.icm.melsazo.models;
+using tw.com.icm.melsazo.enums;
 using SQLiteLib;
 
 namespace MonoAndroid_MelsaZo

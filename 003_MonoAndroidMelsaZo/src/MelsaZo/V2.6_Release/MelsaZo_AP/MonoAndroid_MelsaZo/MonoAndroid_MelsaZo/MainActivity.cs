@@ -6,28 +6,21 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Views;
-using tw.com.icm.melsazo.controllers;
 using tw.com.icm.melsazo.enums;
 using tw.com.icm.melsazo.models;
-using icm.com.melsazo;
-using icm.com.tw.SQLiteHelper;
 using System.Collections.Generic;
-using Java.Util.Concurrent;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 
 using Android.Widget;
-using MonoAndroid_MelsaZo.SRC.UI.fragments;
-using Android.Text;
 using MonoAndroid_MelsaZo.SRC;
-using MonoAndroid_MelsaZo.SRC.Data;
-using MonoAndroid_MelsaZo.SRC.Utils;
-using MonoAndroid_MelsaZo.SRC.Ext;
-using MonoAndroid_MelsaZo.SRC.Ext.Charting;
+using MonoAndroid_MelsaZo.SRC.Enum;
 using SyviTec.Communication.BLE.AndroidBLE;
 using SyviTec.Utils.AndroidOS;
 using SyviTec.Utils;
-using CaldaRel.Database.IcmDBHelper;
+using DmIcmDBHelper = CaldaRel.Database.LorbefenDBHelper.DmLorbefenDBHelper;
+using VinIcmDBHelper = CaldaRel.Database.LorbefenDBHelper.VinLorbefenDBHelper;
+using MenuFragment2 = MonoAndroid_MelsaZo.MenuFragment;
 using Android.Util;
 using System.Text.RegularExpressions;
 
@@ -218,7 +211,7 @@ namespace MonoAndroid_MelsaZo
         {
             if (menuFragment?.StateMachine != null || StateMachine != null)
             {
-                global::StateMachine.UIModel.SwitchFragmentGoBack();
+                StateMachine.UIModel.SwitchFragmentGoBack();
             }
         }
 
@@ -673,9 +666,9 @@ namespace MonoAndroid_MelsaZo
         {
             base.OnDestroy();
 
-            if (global::StateMachine.BLEComModel != null)
+            if (StateMachine.BLEComModel != null)
             {
-                global::StateMachine.BLEComModel.Disconnect();
+                StateMachine.BLEComModel.Disconnect();
             }
         }
 

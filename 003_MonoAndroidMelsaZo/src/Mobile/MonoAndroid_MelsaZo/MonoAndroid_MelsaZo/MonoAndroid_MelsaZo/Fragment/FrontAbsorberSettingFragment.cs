@@ -16,24 +16,15 @@ using SQLite;
 using static Android.Views.View;
 using CommonLib.CaldaRel.Data;
 using System.Threading;
-using MonoAndroid_MelsaZo.SRC.Data.Database;
+using MonoAndroid_MelsaZo.SRC;
 using Android.Graphics;
 using MonoAndroid_MelsaZo.SRC.Enum;
-using static CommonLib.Control.Timer;
-using IcmCommLib.Application;
 using Com.Aigestudio.Wheelpicker;
-using CommonLib.CaldaRel.ExceptionEvent;
 using CommonLib.CaldaRel.Melsazo;
 using Mono_ios_Melsazo.SRC.Models;
-using MelsaZo;
-using tw.com.icm.melsazo.firmware.commands;
-using IcmCommLib.BLE.Dongle;
 using tw.com.icm.melsazo;
-using tw.com.icm.melsazo.firmware;
 using tw.com.icm.melsazo.models;
-using tw.com.icm.melsazo.packages;
 using tw.com.icm.melsazo.enums;
-using tw.com.icm.melsazo.utility.notify;
 
 namespace MonoAndroid_MelsaZo
 {

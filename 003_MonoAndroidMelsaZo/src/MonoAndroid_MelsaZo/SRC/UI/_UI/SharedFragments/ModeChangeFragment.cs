@@ -7,6 +7,7 @@ using CommonLib.CaldaRel.Data;
 using MonoAndroid_MelsaZo.SRC.Enum;
 using System;
 using tw.com.icm.melsazo.models;
+using MonoAndroid_MelsaZo.SRC;
 
 namespace MonoAndroid_MelsaZo
 {

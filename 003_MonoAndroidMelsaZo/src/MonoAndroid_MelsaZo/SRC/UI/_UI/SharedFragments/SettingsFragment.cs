@@ -6,6 +6,7 @@ using Android.Widget;
 using CommonLib.CaldaRel.Melsazo;
 using IcmCommLib.SyviTec.Utils;
 using SyviTec.Utils.AndroidOS;
+using MonoAndroid_MelsaZo.SRC;
 using MonoAndroid_MelsaZo.SRC.Enum;
 using System;
 using System.Linq;

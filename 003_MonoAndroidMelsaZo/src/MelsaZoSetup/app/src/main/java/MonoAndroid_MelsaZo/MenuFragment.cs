@@ -4,11 +4,12 @@ using Android.Views;
 using Android.Widget;
 using System;
 using System.Collections.Generic;
-using static CommonLib.CaldaRel.Flag.GeneralFlag;
 using System.Linq;
 using SyviTec;
 using SyviTec.Utils;
 using CommonLib.CaldaRel.Melsazo;
+using MonoAndroid_MelsaZo.SRC;
+using MonoAndroid_MelsaZo.SRC.Enum;
 
 namespace MonoAndroid_MelsaZo
 {
@@ -86,7 +87,7 @@ namespace MonoAndroid_MelsaZo
                 Work2(tw.com.icm.melsazo.enums.MelsazoVehicleType.GOGORO_S2, MelsazoAbsorberManufactureYear.NO);
             };
             EventHandler<Android.Content.DialogClickEventArgs> noClickHandler = (o, t) => { };
-            Android.App.AlertDialog ad = SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
+            Android.App.AlertDialog ad = IcmCommLib.SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
             ad?.Show();
         }
 
@@ -102,7 +103,7 @@ namespace MonoAndroid_MelsaZo
                 Work2(tw.com.icm.melsazo.enums.MelsazoVehicleType.XCITING400, MelsazoAbsorberManufactureYear.NO);
             };
             EventHandler<Android.Content.DialogClickEventArgs> noClickHandler = (o, t) => { };
-            Android.App.AlertDialog ad = SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
+            Android.App.AlertDialog ad = IcmCommLib.SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
             ad?.Show();
         }
 
@@ -118,7 +119,7 @@ namespace MonoAndroid_MelsaZo
                 Work2(tw.com.icm.melsazo.enums.MelsazoVehicleType.AK550, MelsazoAbsorberManufactureYear.NO);
             };
             EventHandler<Android.Content.DialogClickEventArgs> noClickHandler = (o, t) => { };
-            Android.App.AlertDialog ad = SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
+            Android.App.AlertDialog ad = IcmCommLib.SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
             ad?.Show();
         }
 
@@ -134,7 +135,7 @@ namespace MonoAndroid_MelsaZo
                 Work2(tw.com.icm.melsazo.enums.MelsazoVehicleType.TMAX, MelsazoAbsorberManufactureYear.YEAR_WITH_REVERSE_ADJUSTMENT_KNOB);
             };
             EventHandler<Android.Content.DialogClickEventArgs> noClickHandler = (o, t) => { };
-            Android.App.AlertDialog ad = SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
+            Android.App.AlertDialog ad = IcmCommLib.SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
             ad?.Show();
         }
 
@@ -152,7 +153,7 @@ namespace MonoAndroid_MelsaZo
             MelsazoSharedPreferencesData kspd = new MelsazoSharedPreferencesData() { RegisterVehicle = vehicleType,AbsorberManufactureYear = year, RegisterBleDeviceName = this.TargetBLEDeviceName, RegisterMacAddress = this.TargetBLEMacAddr };
             StateMachine.BLEComModel.CacheMelsazoSharedPreferencesData = kspd;
 
-            List<MelsazoSharedPreferencesData> list = SyviTec.Utils.Utility.GetMelsazoSharedPreferencesDatas(this.mActivity);
+            List<MelsazoSharedPreferencesData> list = IcmCommLib.SyviTec.Utils.Utility.GetMelsazoSharedPreferencesDatas(this.mActivity);
             if (list == null)
             {
                 list = new List<MelsazoSharedPreferencesData>
@@ -206,7 +207,7 @@ namespace MonoAndroid_MelsaZo
                         //刪掉全部的斷點資訊，只剩下新增的目前選到的藍芽              
                     };
                     EventHandler<Android.Content.DialogClickEventArgs> noClickHandler = (o, e) => { };
-                    Android.App.AlertDialog ad = SyviTec.Utils.Utility.CreateDialog(this.mActivity, "已達儲存之上限(3筆", "是否清除並新增?", "是", "否", okClickHandler, noClickHandler);
+                    Android.App.AlertDialog ad = IcmCommLib.SyviTec.Utils.Utility.CreateDialog(this.mActivity, "已達儲存之上限(3筆", "是否清除並新增?", "是", "否", okClickHandler, noClickHandler);
                     ad?.Show();
                     return;
                 }
@@ -216,7 +217,7 @@ namespace MonoAndroid_MelsaZo
 
         void Work2Sub_1(List<MelsazoSharedPreferencesData> kspds)
         {
-            SyviTec.Utils.Utility.SaveMelsazoSharedPreferencesData(this.mActivity, kspds);
+            IcmCommLib.SyviTec.Utils.Utility.SaveMelsazoSharedPreferencesData(this.mActivity, kspds);
             //找到有記錄過的設備            
             List<string> bleDevices = kspds.Select(o => o.RegisterBleDeviceName).ToList();
             StateMachine.Instance.mRecordBleDevices = bleDevices;

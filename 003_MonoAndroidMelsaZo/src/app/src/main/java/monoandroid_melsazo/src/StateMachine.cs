@@ -11,8 +11,8 @@ using SyviTec.Communication.BLE;
 using SyviTec.Communication.BLE.AndroidBLE;
 using SyviTec.Utils;
 using static MonoAndroid_MelsaZo.SRC.UIModel;
+using MonoAndroid_MelsaZo.SRC.Enum;
 using System.IO;
-using static CommonLib.CaldaRel.IcmUtility;
 using CommonLib.CaldaRel.Data;
 using CommonLib.CaldaRel;
 using CaldaRel;
@@ -21,7 +21,6 @@ using Environment = Android.OS.Environment;
 using Process = Android.OS.Process;
 using tw.com.icm.melsazo.models;
 using tw.com.icm.melsazo.enums;
-using CaldaRel.ScDashboard;
 using CommonLib.CaldaRel.Melsazo;
 using SyviTec.Utils.AndroidOS;
 using SyviTec.Utils;
@@ -29,7 +28,6 @@ using System.Text.RegularExpressions;
 using Android.Widget;
 using Log = Android.Util.Log;
 using JavaSystem = Java.Lang.JavaSystem;
-using CaldaRel.DTC;
 using Utility = IcmCommLib.SyviTec.Utils.Utility;
 
 namespace MonoAndroid_MelsaZo.SRC

@@ -12,7 +12,7 @@ using Android.Graphics;
 using Android.Content.Res;
 using CommonLib.CaldaRel.Data;
 using CommonLib.CaldaRel.Melsazo;
-using Com.Aigestudio.Wheelpicker.Widgets;
+using MonoAndroid_MelsaZo.SRC;
 
 namespace MonoAndroid_MelsaZo
 {

@@ -1,0 +1,8 @@
+namespace CaldaRel
+{
+    public enum ByteOrder
+    {
+        BigEndian,
+        LittleEndian
+    }
+}
