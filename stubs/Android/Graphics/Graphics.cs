@@ -114,6 +114,12 @@ namespace Android.Graphics
             return Shader = shader;
         }
 
+        /// <summary>What the paint paints with: its shader, else its colour.</summary>
+        public override string ToString()
+        {
+            return Shader?.ToString() ?? Color.ToString();
+        }
+
         public sealed class Style : Java.Lang.Object
         {
             public static readonly Style Fill = new Style();
@@ -133,6 +139,11 @@ namespace Android.Graphics
         }
 
         public int[] Colors { get; }
+
+        public override string ToString()
+        {
+            return "SweepGradient(" + string.Join(", ", Array.ConvertAll(Colors, c => new Color(c).ToString())) + ")";
+        }
     }
 
     public class RectF : Java.Lang.Object
@@ -175,12 +186,12 @@ namespace Android.Graphics
 
         public void DrawRect(RectF rect, Paint paint)
         {
-            Record("DrawRect", rect);
+            Record("DrawRect", rect, paint);
         }
 
         public void DrawArc(RectF oval, float startAngle, float sweepAngle, bool useCenter, Paint paint)
         {
-            Record("DrawArc", oval, startAngle, sweepAngle, useCenter);
+            Record("DrawArc", oval, startAngle, sweepAngle, useCenter, paint);
         }
 
         public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)

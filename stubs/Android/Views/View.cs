@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Views.View (not the real thing): a view keeps its state (id, visibility,
-// enabled, background) and raises Click when tapped. Nothing is laid out or drawn.
+// enabled, background, the size Layout gives it) and raises Click when tapped. No layout pass, no pixels.
 using System;
 using System.Text;
 using Android.Content;
@@ -64,14 +64,20 @@ namespace Android.Views
             get { return Visibility == ViewStates.Visible && (ParentGroup == null || ParentGroup.IsShown); }
         }
 
-        public int Width
-        {
-            get { return 0; }
-        }
+        public int Width { get; private set; }
 
-        public int Height
+        public int Height { get; private set; }
+
+        /// <summary>Gives the view its place in its parent, as a layout pass does; a new size goes to OnSizeChanged.</summary>
+        public void Layout(int l, int t, int r, int b)
         {
-            get { return 0; }
+            int oldw = Width, oldh = Height;
+            Width = r - l;
+            Height = b - t;
+            if (Width != oldw || Height != oldh)
+            {
+                OnSizeChanged(Width, Height, oldw, oldh);
+            }
         }
 
         public bool IsInEditMode

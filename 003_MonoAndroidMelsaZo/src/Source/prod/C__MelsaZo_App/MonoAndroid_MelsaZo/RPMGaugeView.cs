@@ -8,7 +8,7 @@ namespace MonoAndroid_MelsaZo
 {
     /// <summary>
     /// Round RPM gauge: a dial drawn in view pixels, and a needle drawn in the unit square
-    /// (after the subclass scales the canvas to the gauge size) that moves towards the target value.
+    /// (after the subclass scales the canvas to the gauge size) at the value set.
     /// The scale runs clockwise from 135 degrees (down left, 0) over the top to 45 degrees (down right, the maximum).
     /// </summary>
     public class RPMGaugeView : View
@@ -20,7 +20,6 @@ namespace MonoAndroid_MelsaZo
 
         protected bool mShowNeedle = true;
         protected float mCurrentValue;
-        protected float mTargetValue;
         protected float mMaxValue = 8000f;
 
         private Paint mDialPaint;
@@ -73,25 +72,19 @@ namespace MonoAndroid_MelsaZo
         }
 
         /// <summary>
-        /// Moves the needle a step towards the target value and redraws until it is there.
+        /// The value the needle shows.
+        /// </summary>
+        public void SetValue(float value)
+        {
+            mCurrentValue = value;
+            Invalidate();
+        }
+
+        /// <summary>
+        /// The needle shows the value as it is set: there is nothing to move between frames.
         /// </summary>
         protected void ComputeCurrentValue()
         {
-            if (mCurrentValue == mTargetValue)
-            {
-                return;
-            }
-
-            float step = (mTargetValue - mCurrentValue) / 5f;
-            if (Math.Abs(step) < 1f)
-            {
-                mCurrentValue = mTargetValue;
-            }
-            else
-            {
-                mCurrentValue += step;
-            }
-            Invalidate();
         }
     }
 }
