@@ -1,7 +1,7 @@
 // Stand-in for the phone (not a real one): makes the data and sdcard folders and the simulated Bluetooth
 // peripherals, starts the app's MainLauncher activity on the Android stand-in, then reads commands from stdin:
 //   screen | tap NAME | wheel NAME INDEX | back | wait MS | until TEXT [MS] | device off NAME | device on NAME | quit
-// Options: --data DIR  --sdcard DIR  --device NAME=MAC (repeatable)  --grant  --gps-off  --bt-off  --sdk N
+// Options: --data DIR  --sdcard DIR  --device NAME=MAC (repeatable)  --grant  --gps-off  --bt-off  --sdk N  --demo
 // The screen goes to stdout; the app's own console output and Log go to stderr (as to logcat on a phone).
 using System;
 using System.Collections.Generic;
@@ -13,6 +13,7 @@ using System.Xml.Linq;
 using Android.App;
 using Android.Bluetooth;
 using Android.Sim;
+using MelsaZo.Device;
 
 namespace MelsaZo.Host
 {
@@ -40,6 +41,7 @@ namespace MelsaZo.Host
                     case "--gps-off": gpsOn = false; break;
                     case "--bt-off": btOn = false; break;
                     case "--sdk": sdk = int.Parse(args[++i]); break;
+                    case "--demo": MonoAndroid_MelsaZo.SRC.Enum.AppAttribute.APP_RUNNING_MODE = MonoAndroid_MelsaZo.SRC.Enum.AppAttribute.RunningMode.Demo; break;
                     default:
                         Console.Error.WriteLine("unknown option " + args[i]);
                         return 2;
@@ -63,7 +65,7 @@ namespace MelsaZo.Host
             foreach (string device in devices.Count > 0 ? devices : new List<string> { "ASTronic_01=00:11:22:33:44:01" })
             {
                 string[] nameMac = device.Split('=');
-                SimRadio.Add(new SimPeripheral(nameMac[0], nameMac[1]));
+                SimRadio.Add(new MelsaZoController(nameMac[0], nameMac[1], data));
             }
 
             Phone.Exited += how =>

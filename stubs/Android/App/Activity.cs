@@ -127,6 +127,11 @@ namespace Android.App
     {
         internal static readonly Application Instance = new Application();
 
+        public static Context Context
+        {
+            get { return Instance; }
+        }
+
         public override Context ApplicationContext
         {
             get { return this; }

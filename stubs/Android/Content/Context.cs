@@ -40,6 +40,17 @@ namespace Android.Content
             get { return PackageManager.Instance; }
         }
 
+        /// <summary>The app's private files folder: files/ in the phone's data folder (made when asked for).</summary>
+        public Java.IO.File FilesDir
+        {
+            get
+            {
+                var dir = new Java.IO.File(System.IO.Path.Combine(Sim.Phone.DataDir, "files"));
+                dir.Mkdirs();
+                return dir;
+            }
+        }
+
         public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
         {
             return Sim.SharedPreferences.Get(name);

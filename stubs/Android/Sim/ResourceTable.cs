@@ -143,7 +143,7 @@ namespace Android.Sim
             {
                 return new Dictionary<string, string>();
             }
-            return XDocument.Load(path).Root.Elements(element).ToDictionary(e => (string)e.Attribute("name"), e => e.Value);
+            return XDocument.Load(path).Root.Elements(element).ToDictionary(e => (string)e.Attribute("name"), e => e.Value.Trim('"'));
         }
 
         /// <summary>Resources/&lt;kind&gt;*/&lt;name&gt;.* (e.g. drawable/x.png, mipmap-hdpi/x.png, layout/x.xml).</summary>

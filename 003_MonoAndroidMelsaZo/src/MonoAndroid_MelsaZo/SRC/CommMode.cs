@@ -25,19 +25,20 @@ namespace MonoAndroid_MelsaZo.SRC
         GetLogData,
         GetRWMemoryValue,
         WriteTestPresent,
-        Scan_BLE_Devices,
-        Connect_VelraRa_Device,
-        Detect_And_Init_VelraRa_Device_Communication,
-        VDI_SETTING_RES_COUNT_14,
-        VDI_SETTING_RES_COUNT_15,
         VDI_SETTING_RES_COUNT_16,
-        VDI_SETTING_RES_COUNT_17,
-        VDI_Transfer_AnyData,
-        TestPresentTenTimes,
-        ReadAllECU_LvID,
-        ReadAllDtc,
-        LiveData,
         FindingVehicleOBD_ECU,
-        Gesture_Trigger_LaserTest
+        Gesture_Trigger_LaserTest,
+        // the names StateMachine uses for the steps above
+        Scan_BLE_Devices = StartScanning,
+        Connect_VelraRa_Device = Connect,
+        Detect_And_Init_VelraRa_Device_Communication = StartCommunication,
+        VDI_SETTING_RES_COUNT_14 = GetSettingData,
+        VDI_SETTING_RES_COUNT_15 = GetInfoValue,
+        VDI_SETTING_RES_COUNT_17 = GetRWMemoryValue,
+        VDI_Transfer_AnyData = SetLvIDs,
+        TestPresentTenTimes = WriteTestPresent,
+        ReadAllECU_LvID = GetLvIDs,
+        ReadAllDtc = GetDtcValue,
+        LiveData = TranslateLvData
     }
 }

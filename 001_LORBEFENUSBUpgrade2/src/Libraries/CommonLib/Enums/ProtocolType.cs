@@ -14,12 +14,13 @@ namespace CaldaRel
         ReadWriteMemory,
         ReadGetsture,
         WriteTestPresent,
-        IsotpOverCan_write,
-        IsotpOverCan_read,
-        UDS_lvIds,
-        UDS_write,
-        UDS_read,
-        UDS_logger,
-        UDS_Flash
+        // the names CommunicationModel uses, by the service each step needs
+        IsotpOverCan_write = Setting,
+        IsotpOverCan_read = Dtc,
+        UDS_lvIds = Dm,
+        UDS_write = DmItem,
+        UDS_read = Info,
+        UDS_logger = Log,
+        UDS_Flash = ReadWriteMemory
     }
 }

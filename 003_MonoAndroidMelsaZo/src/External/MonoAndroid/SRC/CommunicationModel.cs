@@ -115,11 +115,11 @@ namespace MonoAndroid_MelsaZo.SRC
             mBLECentral.BindDtcUnpacker(dataModel.DtcUnpacker);
             mBLECentral.BindIPEReadWriteMemoryValue(dataModel.IPEReadWriteMemoryValue);
             mBLECentral.BindBleDeviceInfo(dataModel.BleDeviceInfo);
-            mBLECentral.BindAbsorberSettings(dataModel.GetFrontAbsorberSetting(AbsorberMode.Normal),
-                                             dataModel.GetFrontAbsorberSetting(AbsorberMode.Comfort),
+            mBLECentral.BindAbsorberSettings(dataModel.GetFrontAbsorberSetting(AbsorberMode.Comfort),
+                                             dataModel.GetFrontAbsorberSetting(AbsorberMode.Normal),
                                              dataModel.GetFrontAbsorberSetting(AbsorberMode.Sports),
-                                             dataModel.GetRearAbsorberSetting(AbsorberMode.Normal),
                                              dataModel.GetRearAbsorberSetting(AbsorberMode.Comfort),
+                                             dataModel.GetRearAbsorberSetting(AbsorberMode.Normal),
                                              dataModel.GetRearAbsorberSetting(AbsorberMode.Sports)
                                             );
         }

@@ -94,6 +94,7 @@ namespace MonoAndroid_MelsaZo
             base.OnCreate(savedInstanceState);
             InitView(inflater, container);
             isInited = true;
+            UIModel.CurrentPage = MonoAndroid_MelsaZo.SRC.Enum.Page.主页;
             ChangeUiWithVehicleType();
             return view;
         }

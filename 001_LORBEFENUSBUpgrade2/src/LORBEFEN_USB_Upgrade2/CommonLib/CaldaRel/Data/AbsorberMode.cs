@@ -16,6 +16,7 @@ namespace CommonLib.CaldaRel.Data
         normal = Normal,
         Regular = Normal,
         ModeNormal = Normal,
+        Standard = Normal,
         Sports = Sport,
         sport = Sport,
         ModeSport = Sport,

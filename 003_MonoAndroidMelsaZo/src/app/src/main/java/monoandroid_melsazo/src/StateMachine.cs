@@ -128,6 +128,12 @@ namespace MonoAndroid_MelsaZo.SRC
             UIModel = new UIModel(mActivity, mDataModel, ref mPage);
             UIModel.IsUIMode = true;
             this.mFragmentTable = UIModel.FragmentTable;
+            if (AppAttribute.IsRunningDemo)
+            {
+                UIModel.HomeFragment.Demo = new SQLiteLib.MelsazoDemo(new FileHelper().GetLocalFilePath());
+                mDataModel.CurrentAbsorberMode = System.Enum.Parse<AbsorberMode>(UIModel.HomeFragment.Demo.GetUserAbsorbertype().ToString());
+                BLESwitch(false);
+            }
             UIModel.Start();
             if (this.UseCommunicationMode)
             {
@@ -565,6 +571,11 @@ namespace MonoAndroid_MelsaZo.SRC
                         Enqueue(Status);
                         break;
                     }
+                case StateMachineStatus.sendSwitchAbsorberMode:
+                    {
+                        BLEComModel.ComProcess(CommMode.SetAbsorberMode);
+                        break;
+                    }
                 case StateMachineStatus.Setting_0_100_ON:
                     {
                         Status = StateMachineStatus.Setting_0_100_ON;
@@ -858,7 +869,7 @@ namespace MonoAndroid_MelsaZo.SRC
                                 try
                                 {
                                     melsazoSharedPreferencesData = melsazoSharedPreferencesDatas
-                                                                    .Where(o => o.Equals(deviceName)).SingleOrDefault();
+                                                                    .Where(o => deviceName.Equals(o.RegisterBleDeviceName)).SingleOrDefault();
                                 }
                                 catch (Exception)
                                 {
