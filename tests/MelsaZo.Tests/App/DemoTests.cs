@@ -14,7 +14,7 @@ namespace MelsaZo.Tests.App
                                         "tap viewExtend", "wheel main_wheel 60", "tap setting_done", "until #tvExtendValue \"60\"",
                                         "tap absorber_front_setting/btnGoSetting", "until #tvDigits \"60\"");
                 Assert.DoesNotContain("error:", first);
-                Assert.DoesNotContain("ASTronic_01", first);
+                Assert.DoesNotContain("dialog \"", first);
 
                 string again = host.Run("--demo --grant", "until #tvExtendValue \"60\"");
                 Assert.DoesNotContain("error:", again);
