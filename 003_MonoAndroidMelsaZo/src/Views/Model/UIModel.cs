@@ -731,7 +731,7 @@ namespace MonoAndroid_MelsaZo.SRC
         {
             if (CurrentPage == Page.主页)
             {
-                homeFragment.UpdateTimerValue();
+                mActivity.RunOnUiThread(() => homeFragment.UpdateTimerValue());
             }
         }
 
