@@ -67,10 +67,7 @@ namespace MonoAndroid_MelsaZo.SRC
                 mDeviceNames.Add(deviceName);
                 mMacAddresses.Add(macAddress);
             }
-            mActivity.RunOnUiThread(() =>
-            {
-                mAdapter.Add(deviceName);
-            });
+            ShowList();
         }
 
         public void Clear()
@@ -80,9 +77,24 @@ namespace MonoAndroid_MelsaZo.SRC
                 mDeviceNames.Clear();
                 mMacAddresses.Clear();
             }
+            ShowList();
+        }
+
+        /// <summary>
+        /// Shows the names as they stand when the UI thread gets to it, whatever order adds and clears came in.
+        /// </summary>
+        private void ShowList()
+        {
             mActivity.RunOnUiThread(() =>
             {
-                mAdapter.Clear();
+                lock (mLocker)
+                {
+                    mAdapter.Clear();
+                    foreach (string deviceName in mDeviceNames)
+                    {
+                        mAdapter.Add(deviceName);
+                    }
+                }
             });
         }
 
