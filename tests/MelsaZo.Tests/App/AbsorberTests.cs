@@ -15,34 +15,16 @@ namespace MelsaZo.Tests.App
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
-        private static readonly string[] RegisterAndConnect =
-        {
-            "until ASTronic_01 20000", "tap ASTronic_01", "until imgBtnTmax", "tap imgBtnTmax", "until 是", "tap 是"
-        };
 
-        // the controller's factory memory, normal mode: front extend 40, compress 41, rear extend 42, compress 43
-        // (home shows 95 minus each); the state machine has read the memory shortly after the first values show
-        private static readonly string[] HomeReady = { "until #tvCompressValue \"52\" 20000", "wait 3000" };
 
-        private static string Controller(HostRun host)
-        {
-            return Path.Combine(host.Data, "controller_001122334401.txt");
-        }
 
-        /// <summary>What the host printed for the last run of a command (up to the next command).</summary>
-        private static string After(string output, string command)
-        {
-            string rest = output.Substring(output.LastIndexOf("> " + command + "\n") + command.Length + 3);
-            int next = rest.IndexOf("\n> ");
-            return next < 0 ? rest : rest.Substring(0, next + 1);
-        }
 
         [Fact]
         public void FrontDoneWritesThePickedValueAndDefaultTheDefault()
         {
             using (var host = new HostRun())
             {
-                string output = host.Run("--grant", RegisterAndConnect.Concat(HomeReady).Concat(new[]
+                string output = host.Run("--grant", HostRun.RegisterAndConnect.Concat(HostRun.HomeReady).Concat(new[]
                 {
                     "tap absorber_front_setting/btnGoSetting", "until #viewExtend", "tap viewExtend", "until #set_part",
                     "wheel main_wheel 30", "tap setting_done", "until #tvExtendValue \"30\"",
@@ -51,15 +33,15 @@ namespace MelsaZo.Tests.App
                 }).ToArray());
 
                 Assert.DoesNotContain("error:", output);
-                string status = After(output, "until #viewExtend");
+                string status = HostRun.After(output, "until #viewExtend");
                 Assert.Contains("#tvDigits \"55\"\n              ProgressBar #gbar progress=55", status);
                 Assert.Contains("#tvDigits \"54\"\n              ProgressBar #gbar progress=54", status);
-                string setting = After(output, "until #set_part");
+                string setting = HostRun.After(output, "until #set_part");
                 Assert.Contains("#set_part \"Compression damping\"\n            WheelPicker #main_wheel item=\"54\"", setting);
                 Assert.Contains("#set_part \"Extension damping\"\n            WheelPicker #main_wheel item=\"55\"",
                                 output.Substring(output.IndexOf("> until #set_part")));
                 // normal front extend 95 - 30, front compress 95 - 15 (AbsorberDefaultValue)
-                Assert.Contains("settings 30 31 32 33 65 80 42 43 50 51 52 53", File.ReadAllText(Controller(host)));
+                Assert.Contains("settings 30 31 32 33 65 80 42 43 50 51 52 53", File.ReadAllText(host.Controller));
             }
         }
 
@@ -68,25 +50,25 @@ namespace MelsaZo.Tests.App
         {
             using (var host = new HostRun())
             {
-                File.WriteAllText(Controller(host), "settings 30 31 32 33 40 41 42 43 50 51 52 53\nmode 2\nsupported 1 1 1 0\nyear 0\n");
-                string first = host.Run("--grant", RegisterAndConnect.Concat(HomeReady).Concat(new[]
+                File.WriteAllText(host.Controller, "settings 30 31 32 33 40 41 42 43 50 51 52 53\nmode 2\nsupported 1 1 1 0\nyear 0\n");
+                string first = host.Run("--grant", HostRun.RegisterAndConnect.Concat(HostRun.HomeReady).Concat(new[]
                 {
                     "tap absorber_rear_setting/btnGoSetting", "until #viewExtend", "tap viewExtend", "wait 500", "screen",
                     "tap viewCompress", "until #tvPart", "wheel main_wheel 20", "tap btnDone", "until #tvCompressValue \"20\""
                 }).ToArray());
 
                 Assert.DoesNotContain("error:", first);
-                Assert.Contains("#pad_main bg=darkgraycolor\n              AutoResizeTextView #tvDigits \"\"", After(first, "screen"));
-                Assert.DoesNotContain("#tvPart", After(first, "screen"));
-                Assert.Contains("#tvPart \"Rear compression damping\"\n            WheelPicker #main_wheel item=\"52\"", After(first, "until #tvPart"));
-                Assert.Contains("settings 30 31 32 33 40 41 42 75", File.ReadAllText(Controller(host)));
+                Assert.Contains("#pad_main bg=darkgraycolor\n              AutoResizeTextView #tvDigits \"\"", HostRun.After(first, "screen"));
+                Assert.DoesNotContain("#tvPart", HostRun.After(first, "screen"));
+                Assert.Contains("#tvPart \"Rear compression damping\"\n            WheelPicker #main_wheel item=\"52\"", HostRun.After(first, "until #tvPart"));
+                Assert.Contains("settings 30 31 32 33 40 41 42 75", File.ReadAllText(host.Controller));
 
                 // the next start reads the written value back from the controller
                 string second = host.Run("--grant", "until #tvCompressValue \"20\" 20000", "wait 3000",
                                          "tap absorber_rear_setting/btnGoSetting", "until #tvDigits \"20\"",
                                          "tap viewCompress", "until #tvPart", "tap btnDefault", "until #tvCompressValue \"40\"");
                 Assert.DoesNotContain("error:", second);
-                Assert.Contains("settings 30 31 32 33 40 41 42 55", File.ReadAllText(Controller(host)));
+                Assert.Contains("settings 30 31 32 33 40 41 42 55", File.ReadAllText(host.Controller));
             }
         }
 

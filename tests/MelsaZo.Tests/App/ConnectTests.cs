@@ -7,10 +7,6 @@ namespace MelsaZo.Tests.App
     /// <summary>A2, A3, A9: register a device, connect, live data on the home screen, reconnect (through the host).</summary>
     public class ConnectTests
     {
-        private static readonly string[] RegisterFirstDevice =
-        {
-            "until ASTronic_01 20000", "tap ASTronic_01", "until imgBtnTmax", "tap imgBtnTmax", "until 是", "tap 是"
-        };
 
         // the controller's factory memory, normal mode: front extend 40, compress 41, rear extend 42, compress 43;
         // home shows 95 minus each; the rear compress value is the last one UIModel writes
@@ -35,7 +31,7 @@ namespace MelsaZo.Tests.App
             using (var host = new HostRun())
             {
                 string output = host.Run("--grant --device ASTronic_01=00:11:22:33:44:01 --device ASTronic_02=00:11:22:33:44:02",
-                                         new[] { "until ASTronic_02 20000" }.Concat(RegisterFirstDevice).Append(HomeValuesShown).ToArray());
+                                         new[] { "until ASTronic_02 20000" }.Concat(HostRun.RegisterAndConnect).Append(HomeValuesShown).ToArray());
                 Assert.DoesNotContain("error:", output);
                 Assert.Contains("  item \"ASTronic_01\"\n  item \"ASTronic_02\"", output);
                 AssertFactoryHomeValues(output);
@@ -49,7 +45,7 @@ namespace MelsaZo.Tests.App
         {
             using (var host = new HostRun())
             {
-                Assert.DoesNotContain("error:", host.Run("--grant", RegisterFirstDevice.Append(HomeValuesShown).ToArray()));
+                Assert.DoesNotContain("error:", host.Run("--grant", HostRun.RegisterAndConnect.Append(HomeValuesShown).ToArray()));
 
                 string again = host.Run("--grant", HomeValuesShown);
                 Assert.DoesNotContain("error:", again);
@@ -63,7 +59,7 @@ namespace MelsaZo.Tests.App
         {
             using (var host = new HostRun())
             {
-                string output = host.Run("--grant", RegisterFirstDevice.Concat(new[]
+                string output = host.Run("--grant", HostRun.RegisterAndConnect.Concat(new[]
                 {
                     HomeValuesShown, "device off ASTronic_01", "until Rescan", "device on ASTronic_01", "tap OK",
                     "until Initializing communication 20000"

@@ -10,6 +10,17 @@ namespace MelsaZo.Tests.App
         /// <summary>The repository: tests/MelsaZo.Tests/bin/&lt;Configuration&gt;/net10.0/ is five folders below it.</summary>
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", ".."));
 
+        /// <summary>Picks ASTronic_01 from the device list and registers it as a T-Max: the app then connects.</summary>
+        public static readonly string[] RegisterAndConnect =
+        {
+            "until ASTronic_01 20000", "tap ASTronic_01", "until imgBtnTmax", "tap imgBtnTmax", "until 是", "tap 是"
+        };
+
+        // the controller's factory memory, normal mode: front extend 40, compress 41, rear extend 42, compress 43
+        // (home shows 95 minus each; rear compress 43 -> 52 is the last value UIModel writes); the progress dialog
+        // closes once the state machine has read the memory, shortly after the first values
+        public static readonly string[] HomeReady = { "until #tvCompressValue \"52\" 20000", "wait 3000" };
+
         public string Data { get; }
         public string Sdcard { get; }
 
@@ -51,6 +62,20 @@ namespace MelsaZo.Tests.App
                 }
                 return stdout.Result;
             }
+        }
+
+        /// <summary>The memory file of the simulated controller ASTronic_01 in the data folder.</summary>
+        public string Controller
+        {
+            get { return Path.Combine(Data, "controller_001122334401.txt"); }
+        }
+
+        /// <summary>What the host printed for the last run of a command (up to the next command).</summary>
+        public static string After(string output, string command)
+        {
+            string rest = output.Substring(output.LastIndexOf("> " + command + "\n") + command.Length + 3);
+            int next = rest.IndexOf("\n> ");
+            return next < 0 ? rest : rest.Substring(0, next + 1);
         }
 
         public void Dispose()

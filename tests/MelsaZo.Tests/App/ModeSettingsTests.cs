@@ -18,56 +18,25 @@ namespace MelsaZo.Tests.App
     /// <summary>A6-A8: mode change, the settings screen, back navigation and the exit dialog.</summary>
     public class ModeSettingsTests
     {
-        private static readonly Lazy<Activity> Context = new Lazy<Activity>(() =>
-        {
-            string phone = Path.Combine(Path.GetTempPath(), "melsazo-settings-" + Guid.NewGuid().ToString("N"));
-            string app = Path.Combine(HostRun.Root, "003_MonoAndroidMelsaZo");
-            Phone.Configure(typeof(Resource), Path.Combine(app, "Resources"), Path.Combine(app, "Assets"),
-                            Path.Combine(phone, "data"), Path.Combine(phone, "sdcard"), new string[0], true, 28);
-            return new Activity();
-        });
-
-        private static readonly string[] RegisterAndConnect =
-        {
-            "until ASTronic_01 20000", "tap ASTronic_01", "until imgBtnTmax", "tap imgBtnTmax", "until 是", "tap 是"
-        };
-
-        // the controller's factory memory, normal mode: home shows 95 minus each value (rear compress 43 -> 52);
-        // the progress dialog closes once the state machine has read the memory, shortly after the first values
-        private static readonly string[] HomeReady = { "until #tvCompressValue \"52\" 20000", "wait 3000" };
-
-        private static string Controller(HostRun host)
-        {
-            return Path.Combine(host.Data, "controller_001122334401.txt");
-        }
-
-        /// <summary>What the host printed for the last run of a command (up to the next command).</summary>
-        private static string After(string output, string command)
-        {
-            string rest = output.Substring(output.LastIndexOf("> " + command + "\n") + command.Length + 3);
-            int next = rest.IndexOf("\n> ");
-            return next < 0 ? rest : rest.Substring(0, next + 1);
-        }
-
         [Fact]
         public void ModeChangeSwitchesTheControllerAndHomeFollowsCancelChangesNothing()
         {
             using (var host = new HostRun())
             {
-                string output = host.Run("--grant", RegisterAndConnect.Concat(HomeReady).Concat(new[]
+                string output = host.Run("--grant", HostRun.RegisterAndConnect.Concat(HostRun.HomeReady).Concat(new[]
                 {
                     "tap btnChangeMode", "until #rb_comfortable", "tap rb_comfortable", "tap btn_mode_change_cancel", "until #ll_bg_home",
                     "tap btnChangeMode", "until #rb_sport", "tap rb_sport", "tap btn_mode_change_set", "until bg=btn_mode_change_sport",
                     "until #tvCompressValue \"42\"", "screen"
                 }).ToArray());
                 Assert.DoesNotContain("error:", output);
-                Assert.Contains("#rb_normal \"\" checked", After(output, "until #rb_comfortable"));
-                Assert.Contains("#rb_normal \"\" checked", After(output, "until #rb_sport"));
-                Assert.Contains("#btnChangeMode \"\" bg=btn_mode_change_nor", After(output, "until #ll_bg_home"));
-                string home = After(output, "screen");
+                Assert.Contains("#rb_normal \"\" checked", HostRun.After(output, "until #rb_comfortable"));
+                Assert.Contains("#rb_normal \"\" checked", HostRun.After(output, "until #rb_sport"));
+                Assert.Contains("#btnChangeMode \"\" bg=btn_mode_change_nor", HostRun.After(output, "until #ll_bg_home"));
+                string home = HostRun.After(output, "screen");
                 Assert.Contains("#tvExtendValue \"45\"\n                TextView #tvCompressValue \"44\"", home);
                 Assert.Contains("#tvExtendValue \"43\"\n                TextView #tvCompressValue \"42\"", home);
-                Assert.Contains("mode 3", File.ReadAllText(Controller(host)));
+                Assert.Contains("mode 3", File.ReadAllText(host.Controller));
             }
         }
 
@@ -76,24 +45,24 @@ namespace MelsaZo.Tests.App
         {
             using (var host = new HostRun())
             {
-                File.WriteAllText(Controller(host), "year 1\n");
-                string output = host.Run("--grant", RegisterAndConnect.Concat(HomeReady).Concat(new[]
+                File.WriteAllText(host.Controller, "year 1\n");
+                string output = host.Run("--grant", HostRun.RegisterAndConnect.Concat(HostRun.HomeReady).Concat(new[]
                 {
                     "tap imgSettings", "until #rb_front_assign", "tap rb_rear_assign", "tap rb_front_extend_assign", "tap rb_rear_extend_assign",
                     "back", "until #ll_bg_home", "wait 1000"
                 }).ToArray());
                 Assert.DoesNotContain("error:", output);
-                string registered = After(output, "until #rb_front_assign");
+                string registered = HostRun.After(output, "until #rb_front_assign");
                 Assert.Contains("#rb_front_assign \"\" checked", registered);
                 Assert.Contains("#rb_front_compress_assign \"\" checked", registered);
                 Assert.Contains("#rb_rear_compress_assign \"\" checked", registered);
                 Assert.Contains("\"SingleAbsorberSidePos\":1,\"FrontAbsorberIndividualMode\":1,\"RearAbsorberIndividualMode\":1",
                                 File.ReadAllText(Path.Combine(host.Data, "shared_prefs", "MelsaZo.xml")));
-                Assert.Contains("year 0", File.ReadAllText(Controller(host)));
+                Assert.Contains("year 0", File.ReadAllText(host.Controller));
 
-                string again = host.Run("--grant", HomeReady.Concat(new[] { "tap imgSettings", "until #rb_front_assign" }).ToArray());
+                string again = host.Run("--grant", HostRun.HomeReady.Concat(new[] { "tap imgSettings", "until #rb_front_assign" }).ToArray());
                 Assert.DoesNotContain("error:", again);
-                string kept = After(again, "until #rb_front_assign");
+                string kept = HostRun.After(again, "until #rb_front_assign");
                 Assert.Contains("#rb_rear_assign \"\" checked", kept);
                 Assert.Contains("#rb_front_extend_assign \"\" checked", kept);
                 Assert.Contains("#rb_rear_extend_assign \"\" checked", kept);
@@ -105,16 +74,16 @@ namespace MelsaZo.Tests.App
         {
             using (var host = new HostRun())
             {
-                string output = host.Run("--grant", RegisterAndConnect.Concat(HomeReady).Concat(new[]
+                string output = host.Run("--grant", HostRun.RegisterAndConnect.Concat(HostRun.HomeReady).Concat(new[]
                 {
                     "tap absorber_front_setting/btnGoSetting", "until #viewExtend", "tap viewExtend", "until #main_wheel",
                     "back", "until #viewExtend", "back", "until #ll_bg_home", "back", "until Do you want to exit", "tap Cancel", "screen",
                     "back", "until Do you want to exit", "tap OK"
                 }).ToArray());
                 Assert.DoesNotContain("error:", output);
-                string status = After(output, "until #viewExtend");
+                string status = HostRun.After(output, "until #viewExtend");
                 Assert.DoesNotContain("#main_wheel", status);
-                string kept = After(output, "screen");
+                string kept = HostRun.After(output, "screen");
                 Assert.Contains("#ll_bg_home", kept);
                 Assert.DoesNotContain("dialog", kept);
                 Assert.Contains("> tap OK\napp exited: Process.KillProcess", output);
@@ -145,7 +114,7 @@ namespace MelsaZo.Tests.App
         [Fact]
         public void ARegistrationsChoicesComeBackFromSharedPreferences()
         {
-            Activity context = Context.Value;
+            Activity context = InProcessPhone.Activity;
             var registrations = new List<MelsazoSharedPreferencesData>
             {
                 new MelsazoSharedPreferencesData { RegisterBleDeviceName = "ASTronic_01", RegisterVehicle = MelsazoVehicleType.KV21_R1200GS },

@@ -16,15 +16,7 @@ namespace MelsaZo.Tests.Views
     /// <summary>V1-V3: the gauge views and IcmHandler on the Android stand-in, in this process.</summary>
     public class ViewsTests
     {
-        private static readonly Activity Context = Configure();
-
-        private static Activity Configure()
-        {
-            string phone = Path.Combine(Path.GetTempPath(), "melsazo-views-" + Guid.NewGuid().ToString("N"));
-            Phone.Configure(typeof(Resource), Path.Combine(AppContext.BaseDirectory, "Resources"), Path.Combine(AppContext.BaseDirectory, "Assets"),
-                            Path.Combine(phone, "data"), Path.Combine(phone, "sdcard"), new string[0], true, 23);
-            return new Activity();
-        }
+        private static readonly Activity Context = MelsaZo.Tests.App.InProcessPhone.Activity;
 
         private static string[] Draw(View view)
         {
