@@ -150,7 +150,7 @@ namespace Android.Bluetooth
         public bool ReadCharacteristic(BluetoothGattCharacteristic characteristic)
         {
             SimPeripheral peripheral;
-            if ((characteristic.Properties & BluetoothGattCharacteristicProperty.Read) == 0 || !Begin(out peripheral))
+            if ((characteristic.Properties & GattProperty.Read) == 0 || !Begin(out peripheral))
             {
                 return false;
             }
@@ -174,7 +174,7 @@ namespace Android.Bluetooth
         public bool WriteCharacteristic(BluetoothGattCharacteristic characteristic)
         {
             SimPeripheral peripheral;
-            BluetoothGattCharacteristicProperty writable = BluetoothGattCharacteristicProperty.Write | BluetoothGattCharacteristicProperty.WriteNoResponse;
+            GattProperty writable = GattProperty.Write | GattProperty.WriteNoResponse;
             if ((characteristic.Properties & writable) == 0 || characteristic.mValue == null || !Begin(out peripheral))
             {
                 return false;

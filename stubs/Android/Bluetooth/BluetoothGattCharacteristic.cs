@@ -11,12 +11,12 @@ namespace Android.Bluetooth
         private readonly List<BluetoothGattDescriptor> mDescriptors = new List<BluetoothGattDescriptor>();
         internal byte[] mValue;
 
-        internal BluetoothGattCharacteristic(UUID uuid, BluetoothGattCharacteristicProperty properties)
+        internal BluetoothGattCharacteristic(UUID uuid, GattProperty properties)
         {
             Uuid = uuid;
             Properties = properties;
-            WriteType = (properties & BluetoothGattCharacteristicProperty.WriteNoResponse) != 0 ? GattWriteType.NoResponse : GattWriteType.Default;
-            if ((properties & (BluetoothGattCharacteristicProperty.Notify | BluetoothGattCharacteristicProperty.Indicate)) != 0)
+            WriteType = (properties & GattProperty.WriteNoResponse) != 0 ? GattWriteType.NoResponse : GattWriteType.Default;
+            if ((properties & (GattProperty.Notify | GattProperty.Indicate)) != 0)
             {
                 mDescriptors.Add(new BluetoothGattDescriptor(ClientCharacteristicConfig, this));
             }
@@ -24,7 +24,7 @@ namespace Android.Bluetooth
 
         public UUID Uuid { get; private set; }
 
-        public BluetoothGattCharacteristicProperty Properties { get; private set; }
+        public GattProperty Properties { get; private set; }
 
         /// <summary>Always 0 on the phone's side: a client does not learn the permissions.</summary>
         public GattPermission Permissions

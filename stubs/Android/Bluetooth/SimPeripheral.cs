@@ -46,7 +46,7 @@ namespace Android.Bluetooth
         }
 
         /// <summary>Adds a characteristic (and its service, the first time); notify/indicate ones get the 0x2902 descriptor.</summary>
-        public void AddCharacteristic(string serviceUuid, string characteristicUuid, BluetoothGattCharacteristicProperty properties)
+        public void AddCharacteristic(string serviceUuid, string characteristicUuid, GattProperty properties)
         {
             lock (mLock)
             {

@@ -15,7 +15,7 @@ namespace MelsaZo.Device
 {
     public class MelsaZoController : SimPeripheral
     {
-        private const BluetoothGattCharacteristicProperty Writable = BluetoothGattCharacteristicProperty.Write | BluetoothGattCharacteristicProperty.WriteNoResponse;
+        private const GattProperty Writable = GattProperty.Write | GattProperty.WriteNoResponse;
         // memory address of the first absorber setting; per mode (comfortable, normal, sport) come
         // front extend, front compress, rear extend, rear compress (ReadWriteMemoryID 0x64 - 0x6F)
         private const int FirstSetting = 0x64;
@@ -38,12 +38,12 @@ namespace MelsaZo.Device
             for (int service = 0xFF10; service <= 0xFF70; service += 0x10)
             {
                 AddCharacteristic(Uuid(service), Uuid(service + 1), Writable);
-                AddCharacteristic(Uuid(service), Uuid(service + 2), BluetoothGattCharacteristicProperty.Notify);
+                AddCharacteristic(Uuid(service), Uuid(service + 2), GattProperty.Notify);
             }
             AddCharacteristic(Uuid(0xFF80), Uuid(0xFF81), Writable);
             foreach (int info in new[] { 0x2A25, 0x2A26, 0x2A28 })
             {
-                AddCharacteristic(StandardUuid(0x180A), StandardUuid(info), BluetoothGattCharacteristicProperty.Read);
+                AddCharacteristic(StandardUuid(0x180A), StandardUuid(info), GattProperty.Read);
             }
             Load();
             Thread liveData = new Thread(SendLiveData);

@@ -860,28 +860,28 @@ namespace SyviTec.Communication.BLE.AndroidBLE
                 {
                     switch (pros)
                     {
-                        case (int)BluetoothGattCharacteristicProperty.Broadcast:
+                        case (int)GattProperty.Broadcast:
                             str += "BROADCAST | ";
                             break;
-                        case (int)BluetoothGattCharacteristicProperty.Read:
+                        case (int)GattProperty.Read:
                             str += "READ | ";
                             break;
-                        case (int)BluetoothGattCharacteristicProperty.WriteNoResponse:
+                        case (int)GattProperty.WriteNoResponse:
                             str += "WRITE_NO_RESPONSE | ";
                             break;
-                        case (int)BluetoothGattCharacteristicProperty.Write:
+                        case (int)GattProperty.Write:
                             str += "WRITE | ";
                             break;
-                        case (int)BluetoothGattCharacteristicProperty.Notify:
+                        case (int)GattProperty.Notify:
                             str += "NOTIFY | ";
                             break;
-                        case (int)BluetoothGattCharacteristicProperty.Indicate:
+                        case (int)GattProperty.Indicate:
                             str += "INDICATE | ";
                             break;
-                        case (int)BluetoothGattCharacteristicProperty.SignedWrite:
+                        case (int)GattProperty.SignedWrite:
                             str += "SIGNED_WRITE | ";
                             break;
-                        case (int)BluetoothGattCharacteristicProperty.ExtendedProps:
+                        case (int)GattProperty.ExtendedProps:
                             str += "EXTENDED_PROPS";
                             break;
                         default: break;

@@ -4,7 +4,7 @@ using System;
 namespace Android.Bluetooth
 {
     [Flags]
-    public enum BluetoothGattCharacteristicProperty
+    public enum GattProperty
     {
         Broadcast = 1,
         Read = 2,
