@@ -6,8 +6,8 @@ namespace CaldaRel
     public enum ProtocolType
     {
         Setting,
-        Dm,
         DmItem,
+        Dm,
         Info,
         Dtc,
         Log,
@@ -17,8 +17,8 @@ namespace CaldaRel
         // the names CommunicationModel uses, by the service each step needs
         IsotpOverCan_write = Setting,
         IsotpOverCan_read = Dtc,
-        UDS_lvIds = Dm,
-        UDS_write = DmItem,
+        UDS_lvIds = DmItem,
+        UDS_write = Dm,
         UDS_read = Info,
         UDS_logger = Log,
         UDS_Flash = ReadWriteMemory

@@ -1748,9 +1748,9 @@ namespace SyviTec.Communication.BLE.AndroidBLE
             mProtocolType = protocolType;
             switch (protocolType)
             {
-                case ProtocolType.Dm:
-                    return SettingUuid(LorbefenUuid.DM_ITEM_SERVICE_UUID, LorbefenUuid.DM_ITEM_MULTIPLE_BLOCK_SEND, LorbefenUuid.DM_ITEM_MULTIPLE_BLOCK_RECV);
                 case ProtocolType.DmItem:
+                    return SettingUuid(LorbefenUuid.DM_ITEM_SERVICE_UUID, LorbefenUuid.DM_ITEM_MULTIPLE_BLOCK_SEND, LorbefenUuid.DM_ITEM_MULTIPLE_BLOCK_RECV);
+                case ProtocolType.Dm:
                     return SettingUuid(LorbefenUuid.DM_SERVICE_UUID, LorbefenUuid.DM_SEND_UUID, LorbefenUuid.DM_RECV_UUID);
                 case ProtocolType.Info:
                     return SettingUuid(LorbefenUuid.INFO_SERVICE_UUID, LorbefenUuid.INFO_SEND_UUID, LorbefenUuid.INFO_RECV_UUID);
@@ -1788,13 +1788,13 @@ namespace SyviTec.Communication.BLE.AndroidBLE
                 InitSettingValue();
                 return;
             }
-            if (mProtocolType == ProtocolType.Dm)
+            if (mProtocolType == ProtocolType.DmItem)
             {
                 InitLvIdValue();
                 InitLvIdCount();
                 return;
             }
-            if (mProtocolType == ProtocolType.DmItem)
+            if (mProtocolType == ProtocolType.Dm)
             {
                 InitLvDataValue();
                 return;
@@ -1868,7 +1868,7 @@ namespace SyviTec.Communication.BLE.AndroidBLE
                             return recvLen;
                         }
                     }
-                    else if (mProtocolType == ProtocolType.Dm)
+                    else if (mProtocolType == ProtocolType.DmItem)
                     {
                         if (GetLvIdValue() != null && GetLvIdValue().Length > 0)
                         {
@@ -1878,7 +1878,7 @@ namespace SyviTec.Communication.BLE.AndroidBLE
                             return recvLen;
                         }
                     }
-                    else if (mProtocolType == ProtocolType.DmItem)
+                    else if (mProtocolType == ProtocolType.Dm)
                     {
                         lvUnpacker.Setting(cmd);
                         if (GetLvDataValue() != null)
@@ -2086,7 +2086,7 @@ namespace SyviTec.Communication.BLE.AndroidBLE
                             return recvLen;
                         }
                     }
-                    else if (mProtocolType == ProtocolType.Dm)
+                    else if (mProtocolType == ProtocolType.DmItem)
                     {
                         if (GetLvIdValue() != null && GetLvIdValue().Length > 0)
                         {
@@ -2095,7 +2095,7 @@ namespace SyviTec.Communication.BLE.AndroidBLE
                             return recvLen;
                         }
                     }
-                    else if (mProtocolType == ProtocolType.DmItem)
+                    else if (mProtocolType == ProtocolType.Dm)
                     {
                         lvUnpacker.Setting(cmd);
                         if (GetLvDataValue() != null)
