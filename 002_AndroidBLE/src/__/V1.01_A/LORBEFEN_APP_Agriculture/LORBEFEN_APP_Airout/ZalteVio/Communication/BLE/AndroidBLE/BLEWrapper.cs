@@ -2266,7 +2266,7 @@ namespace SyviTec.Communication.BLE.AndroidBLE
 
                         if (mReadSettingRawValue.Length >= 1)
                         {
-                            mSettingResult = mReadSettingRawValue[0] == 1 ? true : false;
+                            mSettingResult = mReadSettingRawValue[0] == 1;
                         }
 
                         Android.Util.Log.Debug(CLASS_NAME, "CMD : {0} , SETTING RESULT : {1}", BitConverter.ToString(cmdTmp), mSettingResult);
@@ -2741,7 +2741,7 @@ namespace SyviTec.Communication.BLE.AndroidBLE
                                     break;
                             }
 
-                            mReadHardWareValue = (value >> 4) > 0 ? true : false;
+                            mReadHardWareValue = (value >> 4) > 0;
 
                             lvUnpacker.HardwareStatus = mReadHardWareValue;
 
