@@ -41,6 +41,19 @@ namespace MelsaZo.Tests.App
         }
 
         [Fact]
+        public void SetWithTheShownModeTickedKeepsItAndGoesHome()
+        {
+            using (var host = new HostRun())
+            {
+                // the screen ticks the current mode; Set with no radio tapped must keep that mode, not Unknown
+                string output = host.Run("--demo --grant", "until #tvExtendValue \"55\"", "tap btnChangeMode", "until #rb_normal",
+                                         "tap btn_mode_change_set", "until #ll_bg_home 3000", "screen");
+                Assert.DoesNotContain("error:", output);
+                Assert.Contains("#btnChangeMode \"\" bg=btn_mode_change_nor", HostRun.After(output, "screen"));
+            }
+        }
+
+        [Fact]
         public void SettingsAreKeptForTheDeviceAndTheYearReachesTheController()
         {
             using (var host = new HostRun())

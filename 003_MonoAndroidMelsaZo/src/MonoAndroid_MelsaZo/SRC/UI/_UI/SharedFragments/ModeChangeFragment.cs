@@ -111,6 +111,7 @@ namespace MonoAndroid_MelsaZo
         {
             var mode = StateMachine.DataModel.CurrentAbsorberMode;
             if (rbComfortable == null) { return; }
+            AbsorberMode = mode;
             switch (mode)
             {
                 case AbsorberMode.Comfortable:
