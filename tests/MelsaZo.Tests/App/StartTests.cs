@@ -27,6 +27,18 @@ namespace MelsaZo.Tests.App
         }
 
         [Fact]
+        public void StorageAllowedWhenLocationWasAlreadyAllowedStartsTheApp()
+        {
+            using (var host = new HostRun())
+            {
+                File.WriteAllLines(Path.Combine(host.Data, "granted_permissions"),
+                                   new[] { "android.permission.ACCESS_FINE_LOCATION", "android.permission.ACCESS_COARSE_LOCATION" });
+                string output = host.Run("", "until WRITE_EXTERNAL_STORAGE", "tap Allow", "until ASTronic_01 20000");
+                Assert.DoesNotContain("error:", output);
+            }
+        }
+
+        [Fact]
         public void DeniedPermissionLeavesTheAppWithoutItsStateMachine()
         {
             using (var host = new HostRun())

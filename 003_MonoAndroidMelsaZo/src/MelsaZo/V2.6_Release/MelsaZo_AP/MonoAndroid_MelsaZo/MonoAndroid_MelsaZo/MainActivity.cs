@@ -535,14 +535,7 @@ namespace MonoAndroid_MelsaZo
                         if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                         {
                             Console.WriteLine("ReadWriteExternalStorage Permission Granted.");
-                            ReadFilesInExternalStorageDirectory(Android.OS.Environment.DirectoryDcim);
-
-                            if (!CheckGPSPermission(ApplicationContext))
-                            {
-                                ShowGPSPermissionDialog();
-
-                                Console.WriteLine("Not has the GPS Permission.");
-                            }
+                            PermissionRequestProcess();
                         }
                         else
                         {
