@@ -70,6 +70,28 @@ namespace MelsaZo.Tests.App
         }
 
         [Fact]
+        public void AnAssignmentChangedInSettingsStaysAfterAReconnect()
+        {
+            using (var host = new HostRun())
+            {
+                // rear extend unsupported: the rear shows the side its assignment picks (registered: extend)
+                File.WriteAllText(host.Controller, "supported 1 1 1 0\n");
+                Directory.CreateDirectory(Path.Combine(host.Data, "shared_prefs"));
+                File.WriteAllText(Path.Combine(host.Data, "shared_prefs", "MelsaZo.xml"), "<map><string name=\"MelsazoSharedPreferencesDatas\">" +
+                                  "[{\"RegisterVehicle\":13,\"RearAbsorberIndividualMode\":1,\"RegisterBleDeviceName\":\"ASTronic_01\"," +
+                                  "\"RegisterMacAddress\":\"00:11:22:33:44:01\"}]</string></map>");
+                string output = host.Run("--grant", new[]
+                {
+                    "until #tvExtendValue \"52\" 20000", "wait 3000", "tap imgSettings", "until #rb_front_assign", "tap rb_rear_compress_assign", "back", "until #tvCompressValue \"52\"",
+                    "device off ASTronic_01", "until Rescan", "device on ASTronic_01", "tap OK", "until Initializing communication 20000",
+                    "wait 6000", "screen"
+                });
+                Assert.DoesNotContain("error:", output);
+                Assert.Contains("#tvExtendValue \"\"\n                TextView #tvCompressValue \"52\"", HostRun.After(output, "screen"));
+            }
+        }
+
+        [Fact]
         public void AFourthDeviceAsksToClearTheThreeRegisteredAndThenConnects()
         {
             using (var host = new HostRun())

@@ -179,6 +179,7 @@ namespace MonoAndroid_MelsaZo.SRC
             if (deviceName != null && !deviceName.Equals(""))
             {
                 this.SharedPreferencesExtractor.SetBleDeviceName(deviceName);
+                DataModel.AlterexSharePreferencesDatas = Utility.GetMelsazoSharedPreferencesDatas(mActivity);
                 mDataModel.ResetAbsorberMode(deviceName);
                 MelsazoVehicleManager.CurrentVehicle = (MelsazoVehicleType)Utility.CurrentVehicle(mActivity, deviceName);
             }
