@@ -92,6 +92,24 @@ namespace MelsaZo.Tests.App
         }
 
         [Fact]
+        public void ARegisteredDevicePickedAgainKeepsTheNewVehicle()
+        {
+            using (var host = new HostRun())
+            {
+                Directory.CreateDirectory(Path.Combine(host.Data, "shared_prefs"));
+                File.WriteAllText(Path.Combine(host.Data, "shared_prefs", "MelsaZo.xml"), "<map><string name=\"MelsazoSharedPreferencesDatas\">" +
+                                  "[{\"RegisterVehicle\":12,\"RegisterBleDeviceName\":\"ASTronic_01\",\"RegisterMacAddress\":\"00:11:22:33:44:01\"}]</string></map>");
+
+                // away at the start: after the connect timeout the device list comes, with the device once it is back
+                string output = host.Run("--grant", new[] { "device off ASTronic_01", "until Searching 30000", "device on ASTronic_01" }
+                                         .Concat(HostRun.RegisterAndConnect).Append(HomeValuesShown).ToArray());
+                Assert.DoesNotContain("error:", output);
+                Assert.Contains("\"AbsorberManufactureYear\":3,", Preferences(host));
+                Assert.Contains("\"RegisterVehicle\":13,", Preferences(host));
+            }
+        }
+
+        [Fact]
         public void AFourthDeviceAsksToClearTheThreeRegisteredAndThenConnects()
         {
             using (var host = new HostRun())

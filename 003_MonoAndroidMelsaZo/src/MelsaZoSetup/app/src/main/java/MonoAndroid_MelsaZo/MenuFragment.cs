@@ -175,7 +175,7 @@ namespace MonoAndroid_MelsaZo
                         var index = list.FindIndex(o => o.RegisterBleDeviceName.Equals(registedDevice.RegisterBleDeviceName));
                         if (index >= 0)
                         {
-                            list[index] = registedDevice;
+                            list[index] = kspd;
                         }
                     }
                 }
@@ -190,7 +190,7 @@ namespace MonoAndroid_MelsaZo
                         var index = list.FindIndex(o => o.RegisterBleDeviceName.Equals(registedDevice.RegisterBleDeviceName));
                         if (index >= 0)
                         {
-                            list[index] = registedDevice;
+                            list[index] = kspd;
                         }
                     }
                 }
