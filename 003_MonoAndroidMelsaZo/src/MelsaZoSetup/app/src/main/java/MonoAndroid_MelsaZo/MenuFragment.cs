@@ -84,7 +84,7 @@ namespace MonoAndroid_MelsaZo
         {
             StateMachine.UIModel.CloseProgressDialog();
             EventHandler<Android.Content.DialogClickEventArgs> okClickHandler = (o, s) => {
-                Work2(tw.com.icm.melsazo.enums.MelsazoVehicleType.GOGORO_S2, MelsazoAbsorberManufactureYear.NO);
+                RegisterVehicle(tw.com.icm.melsazo.enums.MelsazoVehicleType.GOGORO_S2, MelsazoAbsorberManufactureYear.NO);
             };
             EventHandler<Android.Content.DialogClickEventArgs> noClickHandler = (o, t) => { };
             Android.App.AlertDialog ad = IcmCommLib.SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
@@ -100,7 +100,7 @@ namespace MonoAndroid_MelsaZo
         {
             StateMachine.UIModel.CloseProgressDialog();
             EventHandler<Android.Content.DialogClickEventArgs> okClickHandler = (o, s) => {
-                Work2(tw.com.icm.melsazo.enums.MelsazoVehicleType.XCITING400, MelsazoAbsorberManufactureYear.NO);
+                RegisterVehicle(tw.com.icm.melsazo.enums.MelsazoVehicleType.XCITING400, MelsazoAbsorberManufactureYear.NO);
             };
             EventHandler<Android.Content.DialogClickEventArgs> noClickHandler = (o, t) => { };
             Android.App.AlertDialog ad = IcmCommLib.SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
@@ -116,7 +116,7 @@ namespace MonoAndroid_MelsaZo
         {
             StateMachine.UIModel.CloseProgressDialog();
             EventHandler<Android.Content.DialogClickEventArgs> okClickHandler = (o, s) => {
-                Work2(tw.com.icm.melsazo.enums.MelsazoVehicleType.AK550, MelsazoAbsorberManufactureYear.NO);
+                RegisterVehicle(tw.com.icm.melsazo.enums.MelsazoVehicleType.AK550, MelsazoAbsorberManufactureYear.NO);
             };
             EventHandler<Android.Content.DialogClickEventArgs> noClickHandler = (o, t) => { };
             Android.App.AlertDialog ad = IcmCommLib.SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
@@ -132,14 +132,14 @@ namespace MonoAndroid_MelsaZo
         {
             StateMachine.UIModel.CloseProgressDialog();
             EventHandler<Android.Content.DialogClickEventArgs> okClickHandler = (o, s) => {
-                Work2(tw.com.icm.melsazo.enums.MelsazoVehicleType.TMAX, MelsazoAbsorberManufactureYear.YEAR_WITH_REVERSE_ADJUSTMENT_KNOB);
+                RegisterVehicle(tw.com.icm.melsazo.enums.MelsazoVehicleType.TMAX, MelsazoAbsorberManufactureYear.YEAR_WITH_REVERSE_ADJUSTMENT_KNOB);
             };
             EventHandler<Android.Content.DialogClickEventArgs> noClickHandler = (o, t) => { };
             Android.App.AlertDialog ad = IcmCommLib.SyviTec.Utils.Utility.CreateDialog(this.mActivity, "確定是否新增", "", "是", "否", okClickHandler, noClickHandler);
             ad?.Show();
         }
 
-        void Work2(tw.com.icm.melsazo.enums.MelsazoVehicleType vehicleType,MelsazoAbsorberManufactureYear year)
+        void RegisterVehicle(tw.com.icm.melsazo.enums.MelsazoVehicleType vehicleType,MelsazoAbsorberManufactureYear year)
         {
             if (string.IsNullOrEmpty(this.TargetBLEDeviceName) || string.IsNullOrEmpty(this.TargetBLEMacAddr))
             {
@@ -202,7 +202,7 @@ namespace MonoAndroid_MelsaZo
                         if (tmp != null)
                         {
                             var kspds = new List<MelsazoSharedPreferencesData>() { tmp };
-                            Work2Sub_1(kspds);
+                            SaveRegistrations(kspds);
                         }
                         //刪掉全部的斷點資訊，只剩下新增的目前選到的藍芽              
                     };
@@ -212,10 +212,10 @@ namespace MonoAndroid_MelsaZo
                     return;
                 }
             }
-            Work2Sub_1(list);
+            SaveRegistrations(list);
         }
 
-        void Work2Sub_1(List<MelsazoSharedPreferencesData> kspds)
+        void SaveRegistrations(List<MelsazoSharedPreferencesData> kspds)
         {
             IcmCommLib.SyviTec.Utils.Utility.SaveMelsazoSharedPreferencesData(this.mActivity, kspds);
             //找到有記錄過的設備            
@@ -226,10 +226,10 @@ namespace MonoAndroid_MelsaZo
             //全部斷線
             StateMachine.DataModel.BleDeviceInfo = new CommonLib.CaldaRel.Data.BleDeviceInfo();
             StateMachine.BLEComModel.mBLECentral.BindBleDeviceInfo(StateMachine.DataModel.BleDeviceInfo);
-            Work2Sub_2(bleDevices);
+            ConnectRegisteredDevices(bleDevices);
         }
 
-        void Work2Sub_2(List<string> bleDevices)
+        void ConnectRegisteredDevices(List<string> bleDevices)
         {
             CloseMenuFragment();
 
@@ -252,7 +252,7 @@ namespace MonoAndroid_MelsaZo
             this.TargetBLEDeviceName = targetBLEDeviceName;
         }
 
-        void Work1(tw.com.icm.melsazo.enums.MelsazoVehicleType vehicleType,MelsazoAbsorberManufactureYear year)
+        void RegisterVehicleAndStart(tw.com.icm.melsazo.enums.MelsazoVehicleType vehicleType,MelsazoAbsorberManufactureYear year)
         {
             tw.com.icm.melsazo.models.MelsazoVehicleManager.CurrentVehicle = vehicleType;
             this.melsazoSharedPreferenceExtractor.SetRegisterVehicle(tw.com.icm.melsazo.models.MelsazoVehicleManager.CurrentVehicle);
