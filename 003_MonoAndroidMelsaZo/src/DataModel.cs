@@ -18,8 +18,7 @@ using CommonLib.CaldaRel.Melsazo;
 using CaldaRel;
 using CaldaRel.Data;
 using CaldaRel.Data.Unpacker;
-using DmIcmDBHelper = CaldaRel.Database.LorbefenDBHelper.DmLorbefenDBHelper;
-using VinIcmDBHelper = CaldaRel.Database.LorbefenDBHelper.VinLorbefenDBHelper;
+using CaldaRel.Database.LorbefenDBHelper;
 
 using File = Java.IO.File;
 
@@ -33,8 +32,8 @@ namespace MonoAndroid_MelsaZo.SRC
         public static List<MelsazoSharedPreferencesData> AlterexSharePreferencesDatas = new List<MelsazoSharedPreferencesData>();
         private Activity mActivity = null;
         private BleVdiDataUnpacker vdiUnpacker = null;
-        private DmIcmDBHelper dmIcmDBHelper = null;
-        private VinIcmDBHelper vinIcmDBHelper = null;
+        private DmLorbefenDBHelper dmIcmDBHelper = null;
+        private VinLorbefenDBHelper vinIcmDBHelper = null;
         private VINDecoder vinDecoder = null;
 
         private File icmdbDir = null;
@@ -261,7 +260,7 @@ private List<string> ConvertLvValuesToStrings(ConcurrentDictionary<int, float> d
         /// <summary>
         /// Get the DM database helper.
         /// </summary>
-        public DmIcmDBHelper DmIcmDBHelper
+        public DmLorbefenDBHelper DmIcmDBHelper
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             get
@@ -331,7 +330,7 @@ private List<string> ConvertLvValuesToStrings(ConcurrentDictionary<int, float> d
             }
         }
 
-        public VinIcmDBHelper VinIcmDBHelper
+        public VinLorbefenDBHelper VinIcmDBHelper
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             get
@@ -445,11 +444,11 @@ private List<string> ConvertLvValuesToStrings(ConcurrentDictionary<int, float> d
 
             string DBFileName = "IcmDB/" + DM_DB_FileName;
             Stream istrIcmDBFile = mActivity.Assets.Open(DBFileName);
-            dmIcmDBHelper = new DmIcmDBHelper(istrIcmDBFile, "file:///android.assets/" + DBFileName, null);
+            dmIcmDBHelper = new DmLorbefenDBHelper(istrIcmDBFile, "file:///android.assets/" + DBFileName, null);
 
             DBFileName = "IcmDB/" + VIN_DB_FileName;
             istrIcmDBFile = mActivity.Assets.Open(DBFileName);
-            vinIcmDBHelper = new VinIcmDBHelper(istrIcmDBFile, "file:///android.assets/" + DBFileName, null);
+            vinIcmDBHelper = new VinLorbefenDBHelper(istrIcmDBFile, "file:///android.assets/" + DBFileName, null);
 
             vdiUnpacker = new BleVdiDataUnpacker(dmIcmDBHelper);
 

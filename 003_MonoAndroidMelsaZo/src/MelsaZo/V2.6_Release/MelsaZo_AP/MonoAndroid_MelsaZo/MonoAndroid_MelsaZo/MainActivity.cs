@@ -18,9 +18,7 @@ using MonoAndroid_MelsaZo.SRC.Enum;
 using SyviTec.Communication.BLE.AndroidBLE;
 using SyviTec.Utils.AndroidOS;
 using SyviTec.Utils;
-using DmIcmDBHelper = CaldaRel.Database.LorbefenDBHelper.DmLorbefenDBHelper;
-using VinIcmDBHelper = CaldaRel.Database.LorbefenDBHelper.VinLorbefenDBHelper;
-using MenuFragment2 = MonoAndroid_MelsaZo.MenuFragment;
+using CaldaRel.Database.LorbefenDBHelper;
 using Android.Util;
 using System.Text.RegularExpressions;
 
@@ -49,8 +47,8 @@ namespace MonoAndroid_MelsaZo
         private static bool killAllUIThread = false;
         private static bool killAllCommThread = false;
 
-        public DmIcmDBHelper DmIcmDBHelper;
-        public VinIcmDBHelper VinIcmDBHelper;
+        public DmLorbefenDBHelper DmIcmDBHelper;
+        public VinLorbefenDBHelper VinIcmDBHelper;
 
         public BLEWrapper BLECentral;
         public MelsazoSharedPreferencesExtractor melsazoSharedPreferenceExtractor;
@@ -93,7 +91,7 @@ namespace MonoAndroid_MelsaZo
         private const int PERMISSION_LOCATION_REQUEST_CODE = 1;
         private const int PERMISSION_READ_WRITE_EXTERNAL_STORAGE_REQUEST_CODE = 2;
 
-        private MenuFragment2 menuFragment;
+        private MenuFragment menuFragment;
 
         private Java.IO.File SDCard = Android.OS.Environment.ExternalStorageDirectory;
         private string BleMacAddrSettingFileName = "BleMac.txt";
@@ -332,7 +330,7 @@ namespace MonoAndroid_MelsaZo
 
         }
 
-        public MenuFragment2 MenuFragment
+        public MenuFragment MenuFragment
         {
             get { return menuFragment; }
             set { menuFragment = value; }
@@ -342,7 +340,7 @@ namespace MonoAndroid_MelsaZo
         {
             if (menuFragment == null)
             {
-                menuFragment = new MenuFragment2(TargetBLEMacAddr, TargetBLEDeviceName);
+                menuFragment = new MenuFragment(TargetBLEMacAddr, TargetBLEDeviceName);
             }
 
             try
@@ -366,7 +364,7 @@ namespace MonoAndroid_MelsaZo
         {
             if (menuFragment == null)
             {
-                menuFragment = new MenuFragment2(targetBLEMacAddr, targetBLEDeviceName);
+                menuFragment = new MenuFragment(targetBLEMacAddr, targetBLEDeviceName);
             }
             else
             {
@@ -598,7 +596,7 @@ namespace MonoAndroid_MelsaZo
 
             var VINDecoder = new CaldaRel.Data.VINDecoder("KMHGC41E79U028838");
 
-            var vINIcmDBHelper = new VinIcmDBHelper(stream, "file:///android.assets/" + loc);
+            var vINIcmDBHelper = new VinLorbefenDBHelper(stream, "file:///android.assets/" + loc);
 
             Console.WriteLine(vINIcmDBHelper.GetArea(VINDecoder.VIN.WMI));
             Console.WriteLine(vINIcmDBHelper.GetManufacture(VINDecoder.VIN.WMI));
@@ -613,7 +611,7 @@ namespace MonoAndroid_MelsaZo
         {
             string loc = "IcmDB/DM.dat";
 
-            DmIcmDBHelper vdiDmDBHelper = new DmIcmDBHelper(Assets.Open(loc), "file:///android.assets/" + loc);
+            DmLorbefenDBHelper vdiDmDBHelper = new DmLorbefenDBHelper(Assets.Open(loc), "file:///android.assets/" + loc);
             CaldaRel.Data.Unpacker.BleVdiDataUnpacker bleVdiDataUnpacker = new CaldaRel.Data.Unpacker.BleVdiDataUnpacker(vdiDmDBHelper);
 
             bleVdiDataUnpacker.Add(new byte[] { 0x00, 0x01, 0x00, 0x02, 0x00, 0x73, 0x00, 0x87 });
