@@ -79,10 +79,10 @@ namespace MonoAndroid_MelsaZo.SRC
 
         private readonly byte[] lvIdsForMelsazo = new byte[] { 0x00,1,0x00,2,0x00,3,0x00,4,0x00,5,0x00,6,0x00,7,0x00,8,0x00,9 };
 
-        private readonly int fes = (int)0x01;
-        private readonly int fcs = (int)0x02;
-        private readonly int res = (int)0x04;
-        private readonly int rcs = (int)0x08;
+        private readonly int fes = 0x01;
+        private readonly int fcs = 0x02;
+        private readonly int res = 0x04;
+        private readonly int rcs = 0x08;
         
         public AbsorberSupportedStatus IsFrontCompressSupported  = AbsorberSupportedStatus.NULL;
         public AbsorberSupportedStatus IsFrontExtendSupported = AbsorberSupportedStatus.NULL;
@@ -224,12 +224,12 @@ private List<string> ConvertLvValuesToStrings(ConcurrentDictionary<int, float> d
         if (dmDatas.ContainsKey(dmID) == true)
         {
             valueAndUnitAndNameString = "";
-            dmRow = (DmData)dmDatas[dmID];
+            dmRow = dmDatas[dmID];
             if (dmRow.PatternDisplay.Count > 0)
             {
                 if ( dmRow.PatternDisplay.ContainsKey((int)dmVals[dmID]) )
                 {
-                    valueString = (string)dmRow.PatternDisplay[(int)dmVals[dmID]];
+                    valueString = dmRow.PatternDisplay[(int)dmVals[dmID]];
                 }
                 else
                 {

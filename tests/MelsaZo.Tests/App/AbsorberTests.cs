@@ -15,10 +15,6 @@ namespace MelsaZo.Tests.App
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
-
-
-
-
         [Fact]
         public void FrontDoneWritesThePickedValueAndDefaultTheDefault()
         {

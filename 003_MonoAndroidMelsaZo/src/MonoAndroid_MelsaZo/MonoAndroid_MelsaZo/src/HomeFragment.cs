@@ -103,7 +103,7 @@ namespace MonoAndroid_MelsaZo
         {
             MelsazoVehicleType t = MelsazoVehicleManager.CurrentVehicle;
 
-            if (MelsazoVehicleManager.CurrentVehicle == (MelsazoVehicleType)MelsazoVehicleType.DEFAULT)
+            if (MelsazoVehicleManager.CurrentVehicle == MelsazoVehicleType.DEFAULT)
             {
                 MelsazoVehicleManager.CurrentVehicle = default(MelsazoVehicleType);
             }

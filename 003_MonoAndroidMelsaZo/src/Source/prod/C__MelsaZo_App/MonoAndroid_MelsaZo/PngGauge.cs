@@ -129,11 +129,11 @@ namespace MonoAndroid_MelsaZo
             if (mProgress <= 50)
             {
                 c3 = (int)(new ArgbEvaluator().Evaluate((float)mProgress / 50.0f, c2, c1));
-                c4 = (int)(c2);
+                c4 = c2;
             }
             else
             {
-                c3 = (int)(c1);
+                c3 = c1;
                 c4 = (int)(new ArgbEvaluator().Evaluate((float)(mProgress - 50) / 50.0f, c2, c1));
             }
 

@@ -234,9 +234,9 @@ namespace MonoAndroid_MelsaZo
             {
                 switch (currentVehicleType)
                 {
-                    case (MelsazoVehicleType)160:
-                    case (MelsazoVehicleType)166:
-                    case (MelsazoVehicleType)167:
+                    case MelsazoVehicleType.MelsazoVehicleType_MODELA_GLADIUS:
+                    case MelsazoVehicleType.MelsazoVehicleType_MODELG_MAXSAM:
+                    case MelsazoVehicleType.MelsazoVehicleType_MODELH_RAPID:
                         {
                             switch (currentMode)
                             {
@@ -253,9 +253,9 @@ namespace MonoAndroid_MelsaZo
                         }
                     break;
 
-                    case (MelsazoVehicleType)161:
-                    case (MelsazoVehicleType)163:
-                    case (MelsazoVehicleType)164:
+                    case MelsazoVehicleType.MelsazoVehicleType_MODELB_ANTERO:
+                    case MelsazoVehicleType.MelsazoVehicleType_MODELD_TENGGER:
+                    case MelsazoVehicleType.MelsazoVehicleType_MODELE_EM110:
                         {
                             switch (currentMode)
                             {
@@ -272,8 +272,8 @@ namespace MonoAndroid_MelsaZo
                         }
                     break;
 
-                    case (MelsazoVehicleType)162:
-                    case (MelsazoVehicleType)165:
+                    case MelsazoVehicleType.MelsazoVehicleType_MODELC_SADAO:
+                    case MelsazoVehicleType.MelsazoVehicleType_MODELF_KEEWAY:
                     case (MelsazoVehicleType)168:
                         {
                             switch (currentMode)

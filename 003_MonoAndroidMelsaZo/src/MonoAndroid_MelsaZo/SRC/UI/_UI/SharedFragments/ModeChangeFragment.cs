@@ -155,7 +155,7 @@ namespace MonoAndroid_MelsaZo
             Android.Util.Log.Debug("ModeChangeFragment", "---------onHiddenChanged");
             if (!hidden)
             {
-                var C = StateMachine.BLEComModel.IsConnected;
+                _ = StateMachine.BLEComModel.IsConnected;
             }
 
             setRadioValue();

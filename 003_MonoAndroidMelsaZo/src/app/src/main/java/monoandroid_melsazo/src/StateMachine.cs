@@ -23,7 +23,6 @@ using tw.com.icm.melsazo.models;
 using tw.com.icm.melsazo.enums;
 using CommonLib.CaldaRel.Melsazo;
 using SyviTec.Utils.AndroidOS;
-using SyviTec.Utils;
 using System.Text.RegularExpressions;
 using Android.Widget;
 using Log = Android.Util.Log;
@@ -139,8 +138,7 @@ namespace MonoAndroid_MelsaZo.SRC
             {
                 if (this.mRecordBleDevices != null && this.mRecordBleDevices.Count > 0)
                 {
-                    var tempStr = "";
-                    tempStr = this.mContext.Resources.GetString(Resource.String.str_connect) +
+                    var tempStr = this.mContext.Resources.GetString(Resource.String.str_connect) +
                         this.StoredBleDeviceName + "...";
                     UIModel.SetProgerssDialogMessage(tempStr);
                     UIModel.ShowProgressDialog();
@@ -228,7 +226,7 @@ namespace MonoAndroid_MelsaZo.SRC
         {
             if (UIModel.IsBleDeviceListDialogShow())
             {
-                string text = ((Context)this.mActivity).Resources.GetString(Resource.String.str_scan);
+                string text = this.mActivity.Resources.GetString(Resource.String.str_scan);
                 if (!string.IsNullOrEmpty(text))
                 {
                     UIModel.bleDeviceListDialog.Clear();
@@ -278,7 +276,7 @@ namespace MonoAndroid_MelsaZo.SRC
                                 UIModel.bleDeviceListDialog.IsShowing &&
                                 UIModel.bleDeviceListDialog.GetListName().Count == 0)
                             {
-                                string text = ((Context)this.mActivity).Resources.GetString(Resource.String.str_scan);
+                                string text = this.mActivity.Resources.GetString(Resource.String.str_scan);
                                 if (!string.IsNullOrEmpty(text))
                                 {
                                     UIModel.bleDeviceListDialog.Clear();
@@ -422,7 +420,7 @@ namespace MonoAndroid_MelsaZo.SRC
                                     Toast.MakeText(this.mActivity.ApplicationContext, vin, ToastLength.Short).Show();
                                 }
                             });
-                            if (mDataModel.AllEcuLvIds.ToList().Count <= 0)
+                            if (mDataModel.AllEcuLvIds.Count <= 0)
                             {
                                 Status = StateMachineStatus.ReadAllECU_LvID;
                             }
@@ -980,7 +978,7 @@ namespace MonoAndroid_MelsaZo.SRC
                     {
                         writeWriter.Write((short)ecuLvId);
                     }
-                    BLEComModel.SettingCmd(writeBytes.ToArray().Clone() as byte[]);
+                    BLEComModel.SettingCmd(writeBytes.ToArray());
                 }
                 ret = BLEComModel.ComProcess(CommMode.VDI_Transfer_AnyData);
                 if (ret > 0)
@@ -1064,7 +1062,7 @@ namespace MonoAndroid_MelsaZo.SRC
                     {
                         writeWriter.Write((short)ecuLvId);
                     }
-                    BLEComModel.SettingCmd(writeBytes.ToArray().Clone() as byte[]);
+                    BLEComModel.SettingCmd(writeBytes.ToArray());
                 }
                 ret = BLEComModel.ComProcess(CommMode.VDI_Transfer_AnyData);
                 if (ret > 0)
