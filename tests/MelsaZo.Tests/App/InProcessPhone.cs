@@ -12,7 +12,7 @@ namespace MelsaZo.Tests.App
         private static readonly Lazy<Activity> sActivity = new Lazy<Activity>(() =>
         {
             string phone = Path.Combine(Path.GetTempPath(), "melsazo-inprocess-" + Guid.NewGuid().ToString("N"));
-            string app = Path.Combine(HostRun.Root, "003_MonoAndroidMelsaZo");
+            string app = Path.Combine(HostRun.Root, "MelsaZo.App");
             Phone.Configure(typeof(Resource), Path.Combine(app, "Resources"), Path.Combine(app, "Assets"),
                             Path.Combine(phone, "data"), Path.Combine(phone, "sdcard"), new string[0], true, 28);
             return new Activity();

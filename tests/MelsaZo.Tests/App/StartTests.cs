@@ -71,7 +71,7 @@ namespace MelsaZo.Tests.App
             {
                 File.WriteAllText(Path.Combine(host.Sdcard, "BleName.txt"), "Other_\n");
                 Directory.CreateDirectory(Path.Combine(host.Sdcard, "DCIM"));
-                File.Copy(Path.Combine(HostRun.Root, "003_MonoAndroidMelsaZo", "Resources", "drawable", "RPM0x1000.png"),
+                File.Copy(Path.Combine(HostRun.Root, "MelsaZo.App", "Resources", "drawable", "RPM0x1000.png"),
                           Path.Combine(host.Sdcard, "DCIM", "bg_home.png"));
                 string output = host.Run("--grant --device ASTronic_01=00:11:22:33:44:01 --device Other_7=00:11:22:33:44:07",
                                          "until Other_7 20000", "wait 1000", "screen");
