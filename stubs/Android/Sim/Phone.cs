@@ -294,7 +294,7 @@ namespace Android.Sim
         {
             lock (sLock)
             {
-                return SdkLevel < 23 || sGranted.Contains(permission);
+                return SdkLevel < (int)Android.OS.BuildVersionCodes.M || sGranted.Contains(permission);
             }
         }
 
