@@ -25,6 +25,14 @@ namespace MelsaZo.Tests.App
             return File.ReadAllText(Path.Combine(host.Data, "shared_prefs", "MelsaZo.xml"));
         }
 
+        /// <summary>Stores these registrations (a JSON list) as the app keeps them, before it starts.</summary>
+        private static void WriteRegistrations(HostRun host, string registrations)
+        {
+            Directory.CreateDirectory(Path.Combine(host.Data, "shared_prefs"));
+            File.WriteAllText(Path.Combine(host.Data, "shared_prefs", "MelsaZo.xml"),
+                              "<map><string name=\"MelsazoSharedPreferencesDatas\">" + registrations + "</string></map>");
+        }
+
         [Fact]
         public void RegisteringAListedDeviceConnectsAndShowsItsMemoryOnHome()
         {
@@ -76,13 +84,12 @@ namespace MelsaZo.Tests.App
             {
                 // rear extend unsupported: the rear shows the side its assignment picks (registered: extend)
                 File.WriteAllText(host.Controller, "supported 1 1 1 0\n");
-                Directory.CreateDirectory(Path.Combine(host.Data, "shared_prefs"));
-                File.WriteAllText(Path.Combine(host.Data, "shared_prefs", "MelsaZo.xml"), "<map><string name=\"MelsazoSharedPreferencesDatas\">" +
-                                  "[{\"RegisterVehicle\":13,\"RearAbsorberIndividualMode\":1,\"RegisterBleDeviceName\":\"ASTronic_01\"," +
-                                  "\"RegisterMacAddress\":\"00:11:22:33:44:01\"}]</string></map>");
+                WriteRegistrations(host, "[{\"RegisterVehicle\":13,\"RearAbsorberIndividualMode\":1,\"RegisterBleDeviceName\":\"ASTronic_01\"," +
+                                         "\"RegisterMacAddress\":\"00:11:22:33:44:01\"}]");
                 string output = host.Run("--grant", new[]
                 {
-                    "until #tvExtendValue \"52\" 20000", "wait 3000", "tap imgSettings", "until #rb_front_assign", "tap rb_rear_compress_assign", "back", "until #tvCompressValue \"52\"",
+                    "until #tvExtendValue \"52\" 20000", "wait 3000", "tap imgSettings", "until #rb_front_assign", "tap rb_rear_compress_assign",
+                    "back", "until #tvCompressValue \"52\"",
                     "device off ASTronic_01", "until Rescan", "device on ASTronic_01", "tap OK", "until Initializing communication 20000",
                     "wait 6000", "screen"
                 });
@@ -96,9 +103,7 @@ namespace MelsaZo.Tests.App
         {
             using (var host = new HostRun())
             {
-                Directory.CreateDirectory(Path.Combine(host.Data, "shared_prefs"));
-                File.WriteAllText(Path.Combine(host.Data, "shared_prefs", "MelsaZo.xml"), "<map><string name=\"MelsazoSharedPreferencesDatas\">" +
-                                  "[{\"RegisterVehicle\":12,\"RegisterBleDeviceName\":\"ASTronic_01\",\"RegisterMacAddress\":\"00:11:22:33:44:01\"}]</string></map>");
+                WriteRegistrations(host, "[{\"RegisterVehicle\":12,\"RegisterBleDeviceName\":\"ASTronic_01\",\"RegisterMacAddress\":\"00:11:22:33:44:01\"}]");
 
                 // away at the start: after the connect timeout the device list comes, with the device once it is back
                 string output = host.Run("--grant", new[] { "device off ASTronic_01", "until Searching 30000", "device on ASTronic_01" }
@@ -116,9 +121,7 @@ namespace MelsaZo.Tests.App
             {
                 string registered = string.Join(",", new[] { 1, 2, 3 }.Select(n =>
                     "{\"RegisterVehicle\":13,\"RegisterBleDeviceName\":\"ASTronic_0" + n + "\",\"RegisterMacAddress\":\"00:11:22:33:44:0" + n + "\"}"));
-                Directory.CreateDirectory(Path.Combine(host.Data, "shared_prefs"));
-                File.WriteAllText(Path.Combine(host.Data, "shared_prefs", "MelsaZo.xml"),
-                                  "<map><string name=\"MelsazoSharedPreferencesDatas\">[" + registered + "]</string></map>");
+                WriteRegistrations(host, "[" + registered + "]");
 
                 // none of the three is around: after the connect timeout the device list comes
                 string output = host.Run("--grant --device ASTronic_04=00:11:22:33:44:04", "until ASTronic_04 30000", "tap ASTronic_04",
